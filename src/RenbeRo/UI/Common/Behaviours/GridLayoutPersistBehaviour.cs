@@ -56,6 +56,12 @@ namespace RenbeRo.UI.Common.Behaviours
             obj.SetValue(ProductProperty, value);
         }
 
+        public String Product
+        {
+            get => GetProduct(this);
+            set => SetProduct(this, value);
+        }
+
         private static void OnProductChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
             GridLayoutPersistBehaviour behaviour = (GridLayoutPersistBehaviour)d;
