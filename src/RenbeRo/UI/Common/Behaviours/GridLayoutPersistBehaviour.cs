@@ -139,21 +139,28 @@ namespace RenbeRo.UI.Common.Behaviours
         {
             try
             {
-                // The save is queued on the dispatcher, so exceptions thrown inside the queued
-                // work are not caught by the surrounding try.
+                // The save is queued on the dispatcher, so the queued work has its own try: the
+                // surrounding one does not catch what it throws.
                 Application.Current.Dispatcher.BeginInvoke((Action)(() =>
                 {
-                    // Saving an unloaded or unmeasured grid would store an incomplete layout, so
-                    // those saves are skipped.
-                    if (AssociatedObject.IsLoaded && AssociatedObject.IsMeasureValid)
+                    try
                     {
-                        String finalPath = Path.Combine(LayoutPath, fileName);
-                        String tempPath = Path.ChangeExtension(finalPath, ".tmp");
-                        String backPath = Path.ChangeExtension(finalPath, ".bak");
-                        // The layout is written to a .tmp file first and then swapped in, keeping
-                        // the previous file as .bak.
-                        File.WriteAllText(tempPath, RemoveAdditionalLayouts(AssociatedObject));
-                        ReplaceWithRetry(tempPath, finalPath, backPath);
+                        // Saving an unloaded or unmeasured grid would store an incomplete layout, so
+                        // those saves are skipped.
+                        if (AssociatedObject.IsLoaded && AssociatedObject.IsMeasureValid)
+                        {
+                            String finalPath = Path.Combine(LayoutPath, fileName);
+                            String tempPath = Path.ChangeExtension(finalPath, ".tmp");
+                            String backPath = Path.ChangeExtension(finalPath, ".bak");
+                            // The layout is written to a .tmp file first and then swapped in, keeping
+                            // the previous file as .bak.
+                            File.WriteAllText(tempPath, RemoveAdditionalLayouts(AssociatedObject));
+                            ReplaceWithRetry(tempPath, finalPath, backPath);
+                        }
+                    }
+                    catch (Exception ex)
+                    {
+                        System.Diagnostics.Debug.WriteLine(String.Format("Error saving layout {0}", ex.Message));
                     }
                 }));
 
