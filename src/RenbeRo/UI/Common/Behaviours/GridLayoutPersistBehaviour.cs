@@ -28,7 +28,7 @@ namespace RenbeRo.UI.Common.Behaviours
                     panelName = value;
                     // This name has no product prefix, so it differs from the one OnProductChanged
                     // builds for the same panel.
-                    fileName = String.Format("Grid.{0}.xml", String.Join(".", new[] { PanelName }));
+                    fileName = String.Format("Grid.{0}.xml", PanelName);
                     if (AssociatedObject != null)
                         SaveLayout(FileName);
                 }
