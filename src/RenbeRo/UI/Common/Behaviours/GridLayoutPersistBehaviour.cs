@@ -67,7 +67,7 @@ namespace RenbeRo.UI.Common.Behaviours
             GridLayoutPersistBehaviour behaviour = (GridLayoutPersistBehaviour)d;
 
             // With PanelName "Orders" and product "Product1" this gives "Product1Grid.Orders.xml";
-            // invalid file name characters in the panel name are dropped.
+            // each invalid file name character in the panel name is replaced by a dot.
             String baseFileName = String.Format("{1}Grid.{0}.xml",
                 String.Join(".", behaviour.PanelName.Split(Path.GetInvalidFileNameChars())),
                 e.NewValue);
@@ -82,7 +82,7 @@ namespace RenbeRo.UI.Common.Behaviours
         }
 
         /// <summary>
-        /// Handles changes of the FileName proerty
+        /// Handles changes of the FileName property
         /// and loads layout from the given file. Called only if value changes.
         /// </summary>
         protected String FileName
