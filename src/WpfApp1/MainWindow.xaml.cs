@@ -62,7 +62,7 @@ namespace WpfApp1
         {
 
             // The view wraps Items itself, so items added to Items also appear in ItemsView.
-            ItemsView = new ListCollectionView((System.Collections.IList)Items);
+            ItemsView = new ListCollectionView(Items);
         }
     }
 
